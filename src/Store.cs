@@ -64,7 +64,7 @@ namespace BasicMonitor
             {
                 // Keys are "yyyyMMdd|name". Ordinal comparison of the date prefix matches
                 // chronological order, which the 30-day purge below depends on.
-                string day = nowLocal.ToString("yyyyMMdd");
+                string day = nowLocal.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                 foreach (var p in s.TopProcs)
                 {
                     string key = day + "|" + p.Name;
@@ -74,7 +74,7 @@ namespace BasicMonitor
                     agg.sum += p.Mb;
                     agg.count++;
                 }
-                string cutoff = nowLocal.AddDays(-30).ToString("yyyyMMdd");
+                string cutoff = nowLocal.AddDays(-30).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
                 foreach (var k in DailyProc.Keys.Where(k => string.CompareOrdinal(k.Split('|')[0], cutoff) < 0).ToList())
                     DailyProc.Remove(k);
             }

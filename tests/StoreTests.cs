@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using BasicMonitor;
@@ -75,6 +76,21 @@ public class StoreTests
         // Kept for 30 days even when outside the week; older days are purged.
         Assert.Contains(Store.DailyProc.Keys, k => k.EndsWith("|old"));
         Assert.DoesNotContain(Store.DailyProc.Keys, k => k.EndsWith("|gone"));
+    }
+
+    [Fact]
+    public void WeeklyHogs_CountTheWeekUnderACultureWithAnotherCalendar()
+    {
+        var now = new DateTime(2026, 12, 13, 12, 0, 0);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            Store.RecordProcs(Snap(procs: ("old", 5000)), now.AddDays(-10));
+            Store.RecordProcs(Snap(procs: ("chrome", 900)), now);
+            Assert.Equal(new[] { "chrome" }, Store.WeeklyHogs(now).Select(h => h.Name));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
