@@ -202,16 +202,18 @@ namespace BasicMonitor
 
         /// <summary>
         /// The cleaner runs on a pool thread so the UI stays responsive. The button is disabled
-        /// meanwhile to prevent a second run from starting. An exception from the action propagates
-        /// out of the await, leaving the button disabled.
+        /// meanwhile to prevent a second run from starting. If the action throws, the button comes
+        /// back and the error is shown in red.
         /// </summary>
         async System.Threading.Tasks.Task RunClean(string label, Func<long> action, Button btn)
         {
             var prev = btn.Content;
             btn.IsEnabled = false; btn.Content = "Working…";
             CleanResult.Foreground = Hex("#9a9a9a"); CleanResult.Text = "Clearing " + label + "…";
-            long freed = await System.Threading.Tasks.Task.Run(action);
-            btn.IsEnabled = true; btn.Content = prev;
+            long freed;
+            try { freed = await System.Threading.Tasks.Task.Run(action); }
+            catch (Exception ex) { CleanResult.Foreground = Hex("#e53e3e"); CleanResult.Text = label + ": " + ex.Message; return; }
+            finally { btn.IsEnabled = true; btn.Content = prev; }
             CleanResult.Foreground = Hex("#3fc16a");
             CleanResult.Text = freed > 0 ? $"Freed ~{FmtBytes(freed)} from {label}." : label + ": nothing to clear right now.";
             // Refreshes the gauges right after cleaning. It falls back to a fresh sample when
