@@ -43,7 +43,8 @@ namespace BasicMonitor
                 var dto = JsonSerializer.Deserialize<StoreDto>(File.ReadAllText(FilePath));
                 if (dto != null) { History = dto.history ?? new(); DailyProc = dto.dailyProc ?? new(); }
             }
-            catch { }
+            // An unreadable file is kept as history.json.bak, so the next save does not lose it.
+            catch { try { File.Copy(FilePath, FilePath + ".bak", true); } catch { } }
         }
 
         public static void RecordHistory(Snapshot s, long ts)
