@@ -6,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using System.Windows.Documents;
-using System.Windows.Ink;
 
 namespace BasicMonitor
 {

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Text.Json.Serialization;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace BasicMonitor
 {
