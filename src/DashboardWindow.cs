@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Shapes;
+using System.Threading.Tasks;
 
 namespace BasicMonitor
 {
@@ -203,13 +204,13 @@ namespace BasicMonitor
         /// meanwhile to prevent a second run from starting. If the action throws, the button comes
         /// back and the error is shown in red.
         /// </summary>
-        async System.Threading.Tasks.Task RunClean(string label, Func<long> action, Button btn)
+        async Task RunClean(string label, Func<long> action, Button btn)
         {
             var prev = btn.Content;
             btn.IsEnabled = false; btn.Content = "Working…";
             CleanResult.Foreground = Hex("#9a9a9a"); CleanResult.Text = "Clearing " + label + "…";
             long freed;
-            try { freed = await System.Threading.Tasks.Task.Run(action); }
+            try { freed = await Task.Run(action); }
             catch (Exception ex) { CleanResult.Foreground = Hex("#e53e3e"); CleanResult.Text = label + ": " + ex.Message; return; }
             finally { btn.IsEnabled = true; btn.Content = prev; }
             CleanResult.Foreground = Hex("#3fc16a");
@@ -246,11 +247,11 @@ namespace BasicMonitor
         /// <summary>
         /// A new brush is parsed on every call, so these brushes are never shared between elements.
         /// </summary>
-        static System.Windows.Media.SolidColorBrush Hex(string hex) =>
-            (System.Windows.Media.SolidColorBrush)new System.Windows.Media.BrushConverter().ConvertFromString(hex);
-        static System.Windows.Media.SolidColorBrush HealthBrush(Health h) => h switch
+        static SolidColorBrush Hex(string hex) =>
+            (SolidColorBrush)new BrushConverter().ConvertFromString(hex);
+        static SolidColorBrush HealthBrush(Health h) => h switch
         { Health.Critical => Hex("#e53e3e"), Health.Warn => Hex("#e8a82a"), _ => Hex("#3fc16a") };
-        static System.Windows.Media.SolidColorBrush LevelBrush(double v, double warn, double crit) =>
+        static SolidColorBrush LevelBrush(double v, double warn, double crit) =>
             v >= crit ? Hex("#e53e3e") : v >= warn ? Hex("#e8a82a") : Hex("#3fc16a");
     }
 }
