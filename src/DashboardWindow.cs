@@ -145,12 +145,9 @@ namespace BasicMonitor
                 var btn = new Button { Content = "Copy", Padding = new Thickness(10, 5, 10, 5), Margin = new Thickness(10, 0, 0, 0),
                     Background = Hex("#2a2a2a"), Foreground = Hex("#eeeeee"), BorderThickness = new Thickness(0), Cursor = Cursors.Hand,
                     VerticalAlignment = VerticalAlignment.Top };
-                // The item is copied into a local so that each button's handler refers to its own
-                // prompt.
-                var captured = p;
                 // Clipboard.SetText can throw when another process holds the clipboard; the
                 // failure is ignored and the label stays "Copy".
-                btn.Click += (s, e) => { try { Clipboard.SetText(captured.Text); btn.Content = "Copied ✓"; } catch { } };
+                btn.Click += (s, e) => { try { Clipboard.SetText(p.Text); btn.Content = "Copied ✓"; } catch { } };
                 Grid.SetColumn(btn, 1); grid.Children.Add(btn);
 
                 card.Child = grid;
