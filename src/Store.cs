@@ -111,8 +111,7 @@ namespace BasicMonitor
         {
             lock (_lock)
             {
-                // 60L forces long arithmetic, so large minute counts cannot overflow int.
-                long target = nowTs - minutes * 60L * 1000L;
+                long target = nowTs - minutes * TimeSpan.MillisecondsPerMinute;
                 var p = History.Where(h => h.t <= target).OrderByDescending(h => h.t).FirstOrDefault();
                 // -1 means no sample is old enough.
                 return p != null ? p.diskC : -1;
@@ -124,7 +123,7 @@ namespace BasicMonitor
             lock (_lock)
             {
                 // Uses UTC milliseconds, which matches how t is compared here.
-                long cutoff = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - days * 86400000L;
+                long cutoff = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - days * TimeSpan.MillisecondsPerDay;
                 return History.Where(h => h.t >= cutoff).OrderBy(h => h.t).ToList();
             }
         }
